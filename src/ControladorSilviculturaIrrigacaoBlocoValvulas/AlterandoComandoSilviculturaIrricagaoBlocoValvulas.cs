@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Modelo;
 using Solribex.Maquina.Controladores.Modelo.AgregadoControladoresEspecificos;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Indicadores;
@@ -36,7 +35,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
         /// Fixed controller type for this handler; it must match the type used when the controller
         /// was stored, or AlterarComando targets a different identity.
         /// </summary>
-        const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.BlocoIrrigacaoValvula;
+        const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.IrrigacaoBlocoDeValvulas;
 
         public async Task<AvisosControlador> Handle(AlterarComandoControlador<ComandoIrrigacaoBlocoDeValvulas> request, EventPublisher eventPublisher, CancellationToken cancellationToken)
         {

@@ -40,7 +40,7 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
     ServicoControlador<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura, IndicadoresSilvicultura, SensoresSilvicultura, ComandoSilvicultura> servicoControlador) :
     CommandHandler<IniciarControlador<AvisosIrrigacaoBlocoDeValvulas>, AvisosIrrigacaoBlocoDeValvulas>
 {
-    private const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.IrrigacaoBlocoValvulas;
+    private const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.IrrigacaoBlocoDeValvulas;
 
     public async Task<AvisosIrrigacaoBlocoDeValvulas> Handle(IniciarControlador<AvisosIrrigacaoBlocoDeValvulas> request, EventPublisher eventPublisher, CancellationToken cancellationToken)
     {

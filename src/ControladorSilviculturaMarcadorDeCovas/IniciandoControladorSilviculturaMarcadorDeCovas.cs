@@ -5,8 +5,6 @@ using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Modelo;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosAplicando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosControlando;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloOficina.DispositivosLocais;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosAplicando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.DispositivosControlando;
@@ -56,7 +54,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
         /// Every record this handler loads or creates is looked up under this controller type.
         /// </summary>
         private const IdentidadeTipoControladorSilvicultura
-            IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.ControladorMarcadorDeCovas;
+            IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.MarcadorDeCovas;
 
         private readonly ServicoControladorEspecificoFabrica<MetasSensorSilvicultura,
                                                              MetasAlarmeSilvicultura,
@@ -131,8 +129,8 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
                     request.SessaoDoDispositivo,
                     fabricaControladorEspecifico.Criar(dispositivo.Identidade.IdentidadeTipoControlador),
                     100.Milissegundos(),
-                    configurado, feedbackAtivado:
-                    true, atualizarEstadosDoModelo: true, atualizarSensoresDoModelo: 10.Minutos(), atualizarUltimaPosicao: 1.Segundos(),atualizarModeloAutomaticamenteAAcaoDoControlador: false,  1.Metros() , 0.Milissegundos(), detectarPlantabilidadeAutomaticamente: true, detectarPlantabilidadeComplexa : false, 1f,cancellationToken).NoSync();
+                    configurado, habilitarIncremento:
+                    true, habilitarEscrita: true, periodicidadeMaximaParaGravacaoEmCicloDeTrabalho: 10.Minutos(), periodicidadeMaximaParaRepeticaoDeIncremento: 1.Segundos(),considerarDistanciaPrecisaoIncremento: false,  1.Metros() , 0.Milissegundos(), habilitarFrenagem: true, habilitarFrenagemViaSoftware : false, 1f,cancellationToken).NoSync();
             // Turns the start event into the warning value returned to the caller.
             return AdaptadorControlador.CriarAvisosControlador(evento);
         }

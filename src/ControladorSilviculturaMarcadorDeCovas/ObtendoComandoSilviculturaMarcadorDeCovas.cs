@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Controladores.Modelo.AgregadoControladoresEspecificos;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Indicadores;
@@ -34,7 +33,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
         /// The controller type is fixed by this handler, so a request only supplies the device
         /// identity; it is cast to a byte to build the type identity.
         /// </summary>
-        const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.MarcadorCoveadeira;
+        const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.MarcadorDeCovas;
 
         public async Task<Result<ComandoMarcadorDeCovas, AvisosControlador>> Handle(ObterComandoControlador<ComandoMarcadorDeCovas> request, CancellationToken cancellationToken)
         {

@@ -26,7 +26,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
         /// Fixes the handler to the seedling-sensor controller type, which completes the key built
         /// from the request's device identity.
         /// </summary>
-        private const Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador.IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = SENSOR_DE_MUDA;
+        private const Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador.IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = SensorDeMuda;
 
         private readonly ServicoControlador<
             Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Sensores.MetasSensorSilvicultura,

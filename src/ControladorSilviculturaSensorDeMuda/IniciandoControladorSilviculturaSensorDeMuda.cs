@@ -36,7 +36,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
     internal sealed class IniciandoControladorSilviculturaSensorDeMuda :
         CommandHandler<IniciarControlador<AvisosSensorDeMuda>, AvisosSensorDeMuda>
     {
-        private const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.SensorMuda;
+        private const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.SensorDeMuda;
         private readonly ServicoControlador<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura, IndicadoresSilvicultura, SensoresSilvicultura, ComandoSilvicultura> servicoControlador;
         private readonly Bus bus;
         private readonly ServicoControladorEspecificoFabrica<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura, IndicadoresSilvicultura, SensoresSilvicultura, ComandoSilvicultura> fabricaControladorEspecifico;

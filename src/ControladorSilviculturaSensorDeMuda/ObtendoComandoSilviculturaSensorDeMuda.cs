@@ -39,7 +39,7 @@ internal sealed class ObtendoComandoSilviculturaSensorDeMuda : QueryHandler<
     /// The device identity is always built from this constant, so every request looks up the same
     /// controller type whatever the request carries.
     /// </summary>
-    const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.MarcadorDeCovas;
+    const IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = IdentidadeTipoControladorSilvicultura.SensorDeMuda;
 
     readonly RepositorioControladorSilvicultura repositorioControlador;
 

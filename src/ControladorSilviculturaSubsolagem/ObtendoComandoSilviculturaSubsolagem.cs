@@ -23,7 +23,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
         /// Fixes the handler to the subsoiling controller type; the request carries only the device
         /// identity, so the type half of the key comes from here.
         /// </summary>
-        private const Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador.IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = SUBSOLAGEM;
+        private const Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador.IdentidadeTipoControladorSilvicultura IdentidadeTipoControlador = Subsolagem;
         private readonly RepositorioControlador<Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Sensores.MetasSensorSilvicultura,
             Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Alarmes.MetasAlarmeSilvicultura,
             Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.Indicadores.MetasIndicadorSilvicultura,
