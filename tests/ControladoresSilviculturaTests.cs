@@ -94,6 +94,22 @@ public sealed class ControladoresSilviculturaTests
     }
 
     [Fact]
+    public async Task ReconfigurarQueFalhaAvisaSemSalvarNemIniciar()
+    {
+        bus = Montar(new() { ["SensoresPosicao"] = [11] });
+        Assert.Equal("ConfiguracaoIncorreta", await Iniciar<AvisosIrrigacaoBlocoDeValvulas>());
+        Assert.Equal([null, null, null], await Componentes(IrrigacaoBlocoDeValvulas));
+        Assert.Equal(AvisosControlador.ControladorEspecificoNaoEncontrado, (await Obter<ComandoIrrigacaoBlocoDeValvulas>()).Error);
+        Assert.Equal("ConfiguracaoIncorreta", await Iniciar<AvisosMarcadorDeCovas>());
+        Assert.Equal([null, null, null], await Componentes(MarcadorDeCovas));
+        Assert.Equal("FalhaNaStreamDeMensagem", await Iniciar<AvisosSensorDeMuda>());
+        Assert.Equal([null, null, null], await Componentes(SensorDeMuda));
+        bus = Montar([]);
+        Assert.Equal("ConfiguracaoVazia", await Iniciar<AvisosSubsolagem>());
+        Assert.Equal(AvisosControlador.SemAlteracoesPossiveis, (await Obter<ComandoSubsolagem>()).Error);
+    }
+
+    [Fact]
     public async Task AlterarIrrigacaoPublicaComandoAlterado()
     {
         await Iniciar<AvisosIrrigacaoBlocoDeValvulas>();

@@ -75,7 +75,6 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
         if (!configurado && request.Reconfigurar)
         {
             configurado = await Configurar(request.Solicitante, controlando, cancellationToken).NoSync();
-            configurado = configurado || request.Reconfigurar;
             if (!configurado)
                 return AvisosIrrigacaoBlocoDeValvulas.ConfiguracaoIncorreta;
 

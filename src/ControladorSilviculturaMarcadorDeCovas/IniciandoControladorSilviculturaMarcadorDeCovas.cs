@@ -110,7 +110,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             // check result passed along.
             if (!configurado && request.Reconfigurar)
             {
-                configurado = await Configurar(request.Solicitante, dispositivo, cancellationToken).NoSync() || request.Reconfigurar;
+                configurado = await Configurar(request.Solicitante, dispositivo, cancellationToken).NoSync();
                 if (!configurado)
                     return AvisosMarcadorDeCovas.ConfiguracaoIncorreta;
 
@@ -119,7 +119,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
                 await RepositorioDispositivoControlandoSilvicultura.Alterar(bus, request.Solicitante, dispositivo, cancellationToken).NoSync();
             }
 
-            // The controller is started whether or not the configuration check passed. The
+            // Unless reconfiguring failed, the controller starts whether or not the check passed. The
             // configured flag is handed to the service so it can act on it. The specific
             // controller is built from the type stored on the device's identity, not from the
             // constant of this handler.

@@ -92,7 +92,6 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             if (!checar && request.Reconfigurar)
             {
                 checar = await this.Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
-                checar = checar || request.Reconfigurar;
 
                 if (!checar)
                 {

@@ -68,10 +68,6 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             if (!reconfigurarOuVazio && request.Reconfigurar)
             {
                 reconfigurarOuVazio = await Configurar(request.Solicitante, entity, cancellationToken).NoSync();
-                // This branch runs only when Reconfigurar is true, so the flag ends true whatever
-                // Configurar returned. The record is then saved and the service is started with
-                // reconfigurar set.
-                reconfigurarOuVazio = reconfigurarOuVazio || request.Reconfigurar;
                 if (!reconfigurarOuVazio)
                     return AvisosSubsolagem.ConfiguracaoVazia;
 
