@@ -27,7 +27,7 @@ public static class ModuloControladoresSilvicultura
         ServicoControladorEspecificoSilviculturaFabrica fabrica = new(repositorio);
 
         bus.Register(new IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(bus, fabrica, servico));
-        bus.Register(new AlterandoComandoSilviculturaIrricagaoBlocoValvulas(servico));
+        bus.Register(new AlterandoComandoSilviculturaIrrigacaoBlocoValvulas(servico));
         bus.Register(new ObtendoComandoSilviculturaIrrigacaoBlocoValvulas(repositorio));
         bus.Register(new IniciandoControladorSilviculturaMarcadorDeCovas(bus, fabrica, servico));
         bus.Register(new AlterandoComandoSilviculturaMarcadorDeCovas(servico));

@@ -22,11 +22,11 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
     /// Command handler that replaces the command of an irrigation valve block controller and
     /// reports the outcome as a controller warning code.
     /// </summary>
-    internal sealed class AlterandoComandoSilviculturaIrricagaoBlocoValvulas : CommandHandler<AlterarComandoControlador<ComandoIrrigacaoBlocoDeValvulas>, AvisosControlador>
+    internal sealed class AlterandoComandoSilviculturaIrrigacaoBlocoValvulas : CommandHandler<AlterarComandoControlador<ComandoIrrigacaoBlocoDeValvulas>, AvisosControlador>
     {
         readonly ServicoControlador<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura, IndicadoresSilvicultura, SensoresSilvicultura, ComandoSilvicultura> servicoControlador;
 
-        public AlterandoComandoSilviculturaIrricagaoBlocoValvulas(ServicoControlador<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura, IndicadoresSilvicultura, SensoresSilvicultura, ComandoSilvicultura> servicoControlador)
+        public AlterandoComandoSilviculturaIrrigacaoBlocoValvulas(ServicoControlador<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura, IndicadoresSilvicultura, SensoresSilvicultura, ComandoSilvicultura> servicoControlador)
         {
             this.servicoControlador = servicoControlador;
         }
