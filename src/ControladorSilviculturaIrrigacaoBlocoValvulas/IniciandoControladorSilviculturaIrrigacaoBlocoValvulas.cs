@@ -53,7 +53,7 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
             // created; if that fails, its own warnings are returned and nothing else is created.
             Result<DispositivoAplicando<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoAplicando> resultadoLeituraAplicando =
                 await RepositorioDispositivoAplicandoSilvicultura.ObterOuInicializar(bus, request.Solicitante, request.IdentidadeDispositivo, cancellationToken).NoSync();
-            if (!resultadoLeituraAplicando.TryGetValue(out DispositivoAplicando<MetasSensorSilvicultura, MetasAlarmeSilvicultura, MetasIndicadorSilvicultura, ParametroTipoAplicacaoSilvicultura>? aplicando, out AvisosDispositivoAplicando avisos))
+            if (!resultadoLeituraAplicando.TryGetValue(out _, out AvisosDispositivoAplicando avisos))
                 return avisos;
 
             // Creates the controlling record for this controller type with a single length value
@@ -97,8 +97,7 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
             cancellationToken).NoSync();
         // The returned warnings are derived from the initialisation event, not from the
         // configuration steps above.
-        AvisosIrrigacaoBlocoDeValvulas avisosAtivando = AdaptadorControlador.CriarAvisosControlador(evento);
-        return avisosAtivando;
+        return AdaptadorControlador.CriarAvisosControlador(evento);
     }
 
     /// <summary>
@@ -113,15 +112,15 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
         // The position sensor slot may hold either a plain or a precise position sensor. The plain
         // lookup is tried first, and the precise lookup is tried only when that fails.
         Result<SensorPosicao, AvisosSensorPosicao> resultadoSensor = await bus.Send(new ObterSensorPosicao(solicitante, dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente, false, false), cancellationToken).NoSync();
-        if (!resultadoSensor.TryGetValue(out SensorPosicao? sensor, out AvisosSensorPosicao avisosSensor))
+        if (!resultadoSensor.TryGetValue(out _, out _))
         {
             Result<SensorPosicaoPreciso, AvisosSensorPosicaoPreciso> resultadoSensorPreciso = await bus.Send(new ObterSensorPosicaoPreciso(solicitante, dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente, false, false), cancellationToken).NoSync();
-            if (!resultadoSensorPreciso.TryGetValue(out SensorPosicaoPreciso? sensorPreciso, out AvisosSensorPosicaoPreciso avisosSensorPreciso))
+            if (!resultadoSensorPreciso.TryGetValue(out _, out _))
                 return false;
         }
 
         Result<EntradaDigital, AvisosEntradaDigital> resultadoEntrada = await bus.Send(new ObterEntradaDigital(solicitante, dispositivoControlando.ComponenteTeorico1.IdentidadeComponente, false, false), cancellationToken).NoSync();
-        if (!resultadoEntrada.TryGetValue(out EntradaDigital? entradaDigital, out AvisosEntradaDigital avisosEntrada))
+        if (!resultadoEntrada.TryGetValue(out _, out _))
             return false;
 
         // Each section needs its own readable seedling irrigator. A device with no sections passes
@@ -131,7 +130,7 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
             if (secao.ComponenteTeorico0.IdentidadeComponente == null)
                 return false;
             Result<IrrigadorDeMuda, AvisosIrrigadorDeMuda> resultadoIrrigadorDeMuda = await bus.Send(new ObterIrrigadorDeMuda(solicitante, secao.ComponenteTeorico0.IdentidadeComponente, false, false), cancellationToken).NoSync();
-            if (!resultadoIrrigadorDeMuda.TryGetValue(out IrrigadorDeMuda? irrigadord, out AvisosIrrigadorDeMuda avisosIrrigador))
+            if (!resultadoIrrigadorDeMuda.TryGetValue(out _, out _))
                 return false;
         }
 
@@ -149,30 +148,30 @@ internal sealed class IniciandoControladorSilviculturaIrrigacaoBlocoValvulas(
         // Precise position sensors on this microcontroller are preferred. A failed lookup and an
         // empty list both fall back to plain position sensors.
         Result<SensorPosicaoPreciso[], AvisosSensorPosicaoPreciso> resultadoSensorPreciso = await bus.Send(new ObterTodosSensoresPosicaoPreciso(solicitante, identidadeMicrocontrolador), cancellationToken).NoSync();
-        if (!resultadoSensorPreciso.TryGetValue(out SensorPosicaoPreciso[]? sensoresp, out AvisosSensorPosicaoPreciso avisosSensorPreciso) || sensoresp.Length == 0)
+        if (!resultadoSensorPreciso.TryGetValue(out SensorPosicaoPreciso[]? sensoresPrecisos, out _) || sensoresPrecisos.Length == 0)
         {
             Result<SensorPosicao[], AvisosSensorPosicao> resultadoSensor = await bus.Send(new ObterTodosSensoresPosicao(solicitante, null), cancellationToken).NoSync();
-            if (!resultadoSensor.TryGetValue(out SensorPosicao[]? sensors, out AvisosSensorPosicao avisosSensor) || sensors.Length == 0)
+            if (!resultadoSensor.TryGetValue(out SensorPosicao[]? sensores, out _) || sensores.Length == 0)
                 return false;
-            dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensors[0].Identidade;
+            dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensores[0].Identidade;
         }
         else
-            dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensoresp[0].Identidade;
+            dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensoresPrecisos[0].Identidade;
 
         // The first digital input found on the microcontroller is used, and an empty list aborts
         // the assignment.
         Result<EntradaDigital[], AvisosEntradaDigital> resultadoEntradaDigital = await bus.Send(new ObterTodasEntradasDigital(solicitante, identidadeMicrocontrolador), cancellationToken).NoSync();
-        if (!resultadoEntradaDigital.TryGetValue(out EntradaDigital[]? entradas, out AvisosEntradaDigital avisosEntradasDigital) || entradas.Length == 0)
+        if (!resultadoEntradaDigital.TryGetValue(out EntradaDigital[]? entradas, out _) || entradas.Length == 0)
             return false;
         dispositivoControlando.ComponenteTeorico1.IdentidadeComponente = entradas[0].Identidade;
 
         Result<IrrigadorDeMuda[], AvisosIrrigadorDeMuda> resultadoIrrigadorDeMuda = await bus.Send(new ObterTodosIrrigadoresDeMuda(solicitante, identidadeMicrocontrolador), cancellationToken).NoSync();
         // There must be at least as many irrigators as sections. With 3 sections and 5 irrigators,
         // irrigators 0 to 2 go to sections 0 to 2 and the rest are ignored.
-        if (!resultadoIrrigadorDeMuda.TryGetValue(out IrrigadorDeMuda[]? irrigadorsd, out AvisosIrrigadorDeMuda avisosIrrigadorDeMuda) || irrigadorsd.Length < dispositivoControlando.Secoes.Count)
+        if (!resultadoIrrigadorDeMuda.TryGetValue(out IrrigadorDeMuda[]? irrigadores, out _) || irrigadores.Length < dispositivoControlando.Secoes.Count)
             return false;
         for (int i = 0; i < dispositivoControlando.Secoes.Count; i++)
-            dispositivoControlando.Secoes[i].ComponenteTeorico0.IdentidadeComponente = irrigadorsd[i].Identidade;
+            dispositivoControlando.Secoes[i].ComponenteTeorico0.IdentidadeComponente = irrigadores[i].Identidade;
 
         return true;
     }

@@ -141,12 +141,12 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             // neither lookup resolves the identity.
             if (!sensorPosicao.TryGetValue(out _, out _))
             {
-                var sensorPPrecisao = await this.bus.Send(
+                var sensorPosicaoPreciso = await this.bus.Send(
                     new ObterSensorPosicaoPreciso(solicitante,
                     dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente, false, false),
                     cancellationToken).NoSync();
 
-                if (!sensorPPrecisao.TryGetValue(out _, out _))
+                if (!sensorPosicaoPreciso.TryGetValue(out _, out _))
                 {
                     return false;
                 }
@@ -210,14 +210,14 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
                    null),
                    cancellationToken).NoSync();
 
-                if (!sensoresPosicao.TryGetValue(out var w, out _) || w.Length == 0)
+                if (!sensoresPosicao.TryGetValue(out var sensores, out _) || sensores.Length == 0)
                 {
                     return false;
                 }
 
                 // Assignments change the loaded object in place. They reach storage only through
                 // the Alterar call in Handle.
-                dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = w[0].Identidade;
+                dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensores[0].Identidade;
             }
             else
             {

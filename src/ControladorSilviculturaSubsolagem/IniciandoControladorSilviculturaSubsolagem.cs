@@ -52,7 +52,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             if (!resultEntity.TryGetValue(out var entity, out var avisoEntity))
             {
                 var resultDispositivoAplicando = await RepositorioDispositivoAplicandoSilvicultura.ObterOuInicializar(bus, request.Solicitante, request.IdentidadeDispositivo, cancellationToken).NoSync();
-                if (!resultDispositivoAplicando.TryGetValue(out var aplicacaoSolo, out var avisoAplicacaoSolo))
+                if (!resultDispositivoAplicando.TryGetValue(out _, out var avisoAplicacaoSolo))
                     return avisoAplicacaoSolo;
 
                 // A newly created controller record gets a single distance value of 1 metre.
