@@ -61,14 +61,14 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
                     return avisoEntity;
             }
 
-            var reconfigurarOuVazio = await ChecarConfiguracao(request.Solicitante, entity, cancellationToken).NoSync();
+            var configurado = await ChecarConfiguracao(request.Solicitante, entity, cancellationToken).NoSync();
             // Reconfiguration runs only when the stored sensor is missing or cannot be found and
             // the caller asked for it. When a sensor resolves, the record is neither touched nor
             // saved, and reconfiguration stays off.
-            if (!reconfigurarOuVazio && request.Reconfigurar)
+            if (!configurado && request.Reconfigurar)
             {
-                reconfigurarOuVazio = await Configurar(request.Solicitante, entity, cancellationToken).NoSync();
-                if (!reconfigurarOuVazio)
+                configurado = await Configurar(request.Solicitante, entity, cancellationToken).NoSync();
+                if (!configurado)
                     return AvisosSubsolagem.ConfiguracaoVazia;
 
                 // The sensor assignment is persisted before the service starts, so the service
@@ -84,7 +84,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             var domainEvent = await servicoControlador.Inicializar(request.Solicitante, entity, request.SessaoDoDispositivo,
                 fabricaControladorEspecifico.Criar(entity.Identidade.IdentidadeTipoControlador),
                 periodicidadeIncremento: new Mathematics.Model.Dimensions.Time.Millisecond(100),
-                reconfigurar: reconfigurarOuVazio,
+                configurado: configurado,
                 habilitarIncremento: true,
                 habilitarEscrita: true,
                 periodicidadeMaximaParaGravacaoEmCicloDeTrabalho: new Mathematics.Model.Dimensions.Time.Minute(10),

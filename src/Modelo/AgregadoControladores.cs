@@ -20,7 +20,7 @@ public sealed record ComandoControlador<TComando>(TComando Comando);
 /// </summary>
 public sealed record ConfiguracaoControlador(
     Millisecond PeriodicidadeIncremento,
-    bool Reconfigurar,
+    bool Configurado,
     bool HabilitarIncremento,
     bool HabilitarEscrita,
     Minute PeriodicidadeMaximaParaGravacaoEmCicloDeTrabalho,
@@ -98,7 +98,7 @@ public sealed class ServicoControlador<TMetasSensor, TMetasAlarme, TMetasIndicad
         SessaoAgenteDispositivo sessaoDoDispositivo,
         ControladorEspecifico controladorEspecifico,
         Millisecond periodicidadeIncremento,
-        bool reconfigurar,
+        bool configurado,
         bool habilitarIncremento,
         bool habilitarEscrita,
         Minute periodicidadeMaximaParaGravacaoEmCicloDeTrabalho,
@@ -116,11 +116,11 @@ public sealed class ServicoControlador<TMetasSensor, TMetasAlarme, TMetasIndicad
         controlador.DispositivoControlando = dispositivoControlando;
         controlador.SessaoDoDispositivo = sessaoDoDispositivo;
         controlador.ControladorEspecifico = controladorEspecifico;
-        controlador.Configuracao = new(periodicidadeIncremento, reconfigurar, habilitarIncremento, habilitarEscrita,
+        controlador.Configuracao = new(periodicidadeIncremento, configurado, habilitarIncremento, habilitarEscrita,
             periodicidadeMaximaParaGravacaoEmCicloDeTrabalho, periodicidadeMaximaParaRepeticaoDeIncremento, considerarDistanciaPrecisaoIncremento,
             testeAvancarDistanciaIncremento, precisaoTempo, habilitarFrenagem, habilitarFrenagemViaSoftware, fatorIncremento);
         await repositorio.Salvar(controlador, cancellationToken).NoSync();
-        return new ControladorInicializado(controlador.Identidade, reconfigurar);
+        return new ControladorInicializado(controlador.Identidade, configurado);
     }
 
     /// <summary>
