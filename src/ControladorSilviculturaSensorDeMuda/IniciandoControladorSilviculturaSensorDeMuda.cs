@@ -84,16 +84,16 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
                 }
             }
 
-            var checar = await this.ChecarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+            var configurado = await this.ChecarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
 
             // Automatic assignment runs only when the check failed and the request asks for
             // reconfiguration. Otherwise the session starts with the current setup and the check
             // result is passed along.
-            if (!checar && request.Reconfigurar)
+            if (!configurado && request.Reconfigurar)
             {
-                checar = await this.Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+                configurado = await this.Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
 
-                if (!checar)
+                if (!configurado)
                 {
                     return AvisosSensorDeMuda.FalhaNaStreamDeMensagem;
                 }
@@ -108,7 +108,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Silvicultura.ControladorSilv
             // configuration, not from the constant of this handler.
             var eventoAssincrono = await this.servicoControlador.Inicializar(
                 request.Solicitante, dispositivoControlando, request.SessaoDoDispositivo, this.fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
-                new Millisecond(100f), checar, true, false, new Minute(5f), new Second(0f),
+                new Millisecond(100f), configurado, true, false, new Minute(5f), new Second(0f),
                 false, new Metre(0d), new Millisecond(0f), true, false, 1f, cancellationToken).NoSync();
 
             return AdaptadorControlador.CriarAvisosControlador(eventoAssincrono);
